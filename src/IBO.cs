@@ -1,0 +1,82 @@
+using System.Buffers;
+using System.Runtime.InteropServices;
+
+using Solteto.Backend.Platform.OpenGL;
+using Solteto.Backend.Platform.OpenGL.Enumeration;
+using Solteto.Backend.Util;
+
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Solteto.Backend;
+
+public class IBO : GLBuffer
+{
+
+    public readonly IndexElementSize IndexElementSize;
+
+    private readonly int elementSize;
+
+    public static IBO Create<T>(IndexElementSize indexElementSize, T[] data, int offset = 0, int? length = null, BufferUsage bufferUsage = BufferUsage.WriteOnly)
+        => Create<T>(indexElementSize, data.AsMemory(offset, length ?? data.Length), bufferUsage);
+
+    public static IBO Create<T>(IndexElementSize indexElementSize, ReadOnlyMemory<T> data, BufferUsage bufferUsage = BufferUsage.WriteOnly)
+    {
+        using MemoryHandle handle = data.Pin();
+        return new IBO(indexElementSize, data.Length, bufferUsage, handle.IntPtr())
+        {
+            DataType = typeof(T)
+        };
+    }
+    
+    public IBO(IndexElementSize indexElementSize, int indexCount, BufferUsage bufferUsage = BufferUsage.WriteOnly, nint data = 0) 
+        : base(BufferType.IndexedElementArrayBuffer, SizeOf(indexElementSize), indexCount, bufferUsage, data)
+    {
+        IndexElementSize = indexElementSize;
+        elementSize = SizeOf(indexElementSize);
+    }
+
+    public override T[] GetData<T>(int? count = null, int offset = 0)
+    {
+        Bind();
+
+        int th = Marshal.SizeOf<T>();
+        
+        nint ptr = LyGLApi.Delegates.MapBuffer(BufferType, BufferAccess.ReadOnly);
+
+        ptr = new nint(ptr.ToInt64());
+        
+        int c = count ?? Count;
+        T[] data = new T[c];
+
+        if (typeof(T) == typeof(byte))
+        {
+            byte[] b = data as byte[];
+            Marshal.Copy(ptr, b!, 0, c * th);
+        }
+        else
+        {
+            byte[] byteData = new byte[c * th];
+            Marshal.Copy(ptr, byteData, 0, byteData.Length);
+
+            Buffer.BlockCopy(byteData, 0, data, 0, c * th);
+        }
+        
+        LyGLApi.Delegates.UnmapBuffer(BufferType);
+        
+        return data;
+    }
+    
+    protected override void CheckDataType<T>()
+    {
+       int size = Marshal.SizeOf<T>(); 
+       if(size != elementSize)
+           throw new FormatException($"Type {nameof(T)} is not the correct size. ({size} != {elementSize})"); 
+    }
+    
+    private static int SizeOf(IndexElementSize indexElementSize)
+        => indexElementSize switch
+        {
+            IndexElementSize.SixteenBits => 2,
+            _                            => 4,
+        };
+}

@@ -1,0 +1,15 @@
+using System.Reflection;
+
+namespace Solteto.Backend.Reflections;
+
+public partial class FieldMemberInfo : DataMemberInfo
+{
+    public FieldInfo FieldInfo { get; }
+    public override bool IsPublic => FieldInfo.IsPublic;
+
+    public override void SetValue(object? instance, object? value)
+        => FieldInfo.SetValue(instance, value);
+
+    public override object? GetValue(object? instance)
+        => FieldInfo.GetValue(instance);
+}
