@@ -81,7 +81,7 @@ public abstract class GLBuffer : GLResource
         }
         else
         {
-            LyGLApi.BufferSubData(this, handle.IntPtr(), bufferOffset * elementSize, null);
+            LyGLApi.BufferSubData(this, handle.IntPtr(), bufferOffset * elementSize, data.Length * Marshal.SizeOf<T>());
         }
 
         DataType = typeof(T);

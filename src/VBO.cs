@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 using Solteto.Backend.Platform.OpenGL;
 using Solteto.Backend.Platform.OpenGL.Enumeration;
-using Solteto.Backend.Render.VertexBuffers;
+using static Solteto.Backend.Render.VertexBuffers;
 using Solteto.Backend.Util;
 
 using Microsoft.Xna.Framework.Graphics;

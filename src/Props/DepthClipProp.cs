@@ -41,10 +41,11 @@ public class DepthClipProp : GLProp
     internal override void Apply(bool force = false)
     {
         if (!isDirty && !force) return;
+        // DepthClip is GL's depth clamp, which turns clipping off.
         if (Enabled)
-            LyGLApi.Enable(EnableCap.DepthClip);
-        else
             LyGLApi.Disable(EnableCap.DepthClip);
+        else
+            LyGLApi.Enable(EnableCap.DepthClip);
         
         isDirty = false;
     }

@@ -29,7 +29,7 @@ public class ScissorProp: GLProp
     
     // constructors
 
-    public ScissorProp(bool enabled, Rectangle? scissorRectangle = null): base(PropID.SCISSOR)
+    public ScissorProp(bool enabled, Rectangle? scissorRectangle = null): base(ScissorPropID)
     {
         isDirty = EnabledDirty | RectangleDirty;
 

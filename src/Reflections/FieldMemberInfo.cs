@@ -4,6 +4,9 @@ namespace Solteto.Backend.Reflections;
 
 public partial class FieldMemberInfo : DataMemberInfo
 {
+    public FieldMemberInfo(FieldInfo fieldInfo) : base(fieldInfo, fieldInfo.FieldType)
+        => FieldInfo = fieldInfo;
+
     public FieldInfo FieldInfo { get; }
     public override bool IsPublic => FieldInfo.IsPublic;
 

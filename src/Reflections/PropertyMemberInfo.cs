@@ -4,6 +4,11 @@ namespace Solteto.Backend.Reflections;
 
 public class PropertyMemberInfo : DataMemberInfo
 {
+    public PropertyMemberInfo(PropertyInfo propertyInfo) : base(propertyInfo, propertyInfo.PropertyType)
+    {
+        PropertyInfo = propertyInfo;
+    }
+
     public PropertyInfo PropertyInfo { get; }
 
     public override bool IsPublic => PropertyInfo.GetMethod?.IsPublic ?? PropertyInfo.SetMethod!.IsPublic;

@@ -160,6 +160,7 @@ public static class LyGLApi
         Frame.Props.DepthBufferWrite.Enabled = true;
         Frame.Props.Scissor.Enabled = false;
         Frame.Props.Apply(false);
+        Delegates.Clear.Invoke(ClearBufferMask.DepthBufferBit | ClearBufferMask.StencilBufferBit | ClearBufferMask.ColorBufferBit);
     }
 
     public static void Clear(Color color, Rectangle? rectangle)

@@ -1,0 +1,2 @@
+using var game = new Solteto.Backend.Example.ExampleGame();
+game.Run();

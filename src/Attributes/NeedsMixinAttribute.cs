@@ -1,0 +1,9 @@
+namespace Solteto.Backend.Attributes;
+
+/// <summary>
+/// Marks a type that its implementor replaces wherever Classes and Constructors resolve types.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
+public class NeedsMixinAttribute : Attribute
+{
+}

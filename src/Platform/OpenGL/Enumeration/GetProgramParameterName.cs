@@ -1,0 +1,7 @@
+namespace Solteto.Backend.Platform.OpenGL.Enumeration;
+
+public enum GetProgramParameterName
+{
+    LinkStatus    = 0x8B82,
+    InfoLogLength = 0x8B84,
+}

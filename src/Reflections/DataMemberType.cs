@@ -1,0 +1,8 @@
+namespace Solteto.Backend.Reflections;
+
+public enum DataMemberType
+{
+    None,
+    Field,
+    Property,
+}
