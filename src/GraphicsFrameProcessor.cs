@@ -1,5 +1,6 @@
 using Solteto.Backend.Platform.OpenGL;
 using Solteto.Backend.Platform.OpenGL.Enumeration;
+using Solteto.Backend.Render;
 
 namespace Solteto.Backend;
 
@@ -81,7 +82,14 @@ public class GraphicsFrameProcessor
     /// </summary>
     public void Draw()
     {
-        
+        if (dirty.HasFlag(DirtyFlag.VertexBuffer))
+            Frame.SetVertexBuffers(vertexBuffers.Where(buffer => buffer is not null).ToArray());
+
+        if (dirty.HasFlag(DirtyFlag.IndexBuffer))
+            Frame.IndexBuffer = indexBuffer;
+
+        dirty = DirtyFlag.None;
+        Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, indexBuffer.Count / 3);
     }
     
 }

@@ -1,0 +1,77 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using Xunit;
+
+namespace Solteto.Backend.Tests;
+
+public class BufferTests
+{
+    private static readonly VertexPositionColor[] Vertices =
+        TestShader.LeftHalf(Color.Red).Select((v, i) => new VertexPositionColor(v.Position, new Color(i, i, i))).ToArray();
+
+    [Fact]
+    public void VertexBufferUploadsReplacesAndReadsBack()
+    {
+        GLThread.Run(() =>
+        {
+            var vbo = VBO.Create(VertexPositionColor.VertexDeclaration, Vertices);
+            Assert.Equal(Vertices, vbo.GetData<VertexPositionColor>());
+
+            var replacement = new VertexPositionColor(Vector3.One, Color.White);
+            vbo.SetData([replacement, replacement], bufferOffset: 1);
+            Assert.Equal([Vertices[0], replacement, replacement, Vertices[3]], vbo.GetData<VertexPositionColor>());
+            Assert.Equal([replacement], vbo.GetData<VertexPositionColor>(count: 1, offset: 2));
+
+            vbo.SetDataUnchecked([Vertices[1]], bufferOffset: 2);
+            Assert.Equal([Vertices[0], replacement, Vertices[1], Vertices[3]], vbo.GetData<VertexPositionColor>());
+        });
+    }
+
+    [Fact]
+    public void WriteOnlyVertexBufferCannotBeRead()
+    {
+        GLThread.Run(() =>
+        {
+            var vbo = VBO.Create(VertexPositionColor.VertexDeclaration, Vertices, bufferUsage: BufferUsage.WriteOnly);
+            Assert.Throws<NotSupportedException>(() => vbo.GetData<VertexPositionColor>());
+        });
+    }
+
+    [Fact]
+    public void IndexBufferUploadsReplacesAndReadsBack()
+    {
+        GLThread.Run(() =>
+        {
+            var ibo = IBO.Create(IndexElementSize.SixteenBits, new short[] { 0, 1, 2, 3, 4 });
+            Assert.Equal(new short[] { 0, 1, 2, 3, 4 }, ibo.GetData<short>());
+
+            ibo.SetData(new short[] { 9, 8 }, bufferOffset: 2);
+            Assert.Equal(new short[] { 0, 1, 9, 8, 4 }, ibo.GetData<short>());
+            Assert.Equal(new byte[] { 0, 0, 1, 0 }, ibo.GetData<byte>(count: 4));
+
+            Assert.Throws<FormatException>(() => ibo.SetData(new int[] { 7 }, bufferOffset: 1));
+            ibo.SetDataUnchecked(new int[] { 0x00070006 }, bufferOffset: 1);
+            Assert.Equal(new short[] { 0, 6, 7, 8, 4 }, ibo.GetData<short>());
+
+            var wide = IBO.Create(IndexElementSize.ThirtyTwoBits, new int[] { 70000, 1 });
+            Assert.Equal(new[] { 70000, 1 }, wide.GetData<int>());
+        });
+    }
+
+    [Fact]
+    public void DisposedIndexBufferIsDeletedAtTheNextUpdate()
+    {
+        GLThread.Run(() =>
+        {
+            var ibo = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
+            Assert.True(GLQuery.IsBuffer(ibo.ID));
+
+            ibo.Dispose();
+            Assert.True(GLQuery.IsBuffer(ibo.ID));
+
+            LyBackend.Update();
+            Assert.False(GLQuery.IsBuffer(ibo.ID));
+        });
+    }
+}

@@ -1,0 +1,129 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using Solteto.Backend.Platform.OpenGL;
+using Solteto.Backend.Platform.OpenGL.Enumeration;
+using Solteto.Backend.Reflections;
+using Solteto.Backend.Render;
+
+using Xunit;
+
+namespace Solteto.Backend.Tests;
+
+public class DrawTests
+{
+    private const int Left = GLThread.Size / 4, Right = GLThread.Size * 3 / 4, Middle = GLThread.Size / 2;
+
+    [Fact]
+    public void IndexedDrawUsesVertexColoursAndTheShadersParameters()
+    {
+        GLThread.Run(() =>
+        {
+            var shader = TestShader.VertexColor();
+            LyGLApi.Clear(Color.Black);
+            Frame.Shader = shader;
+            Frame.SetVertexBuffer(VBO.Create(VertexPositionColor.VertexDeclaration, TestShader.LeftHalf(new Color(255, 128, 0))));
+            Frame.IndexBuffer = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
+
+            shader.ParameterOf("DiffuseColor").SetValue(new Vector4(1, 0.5f, 1, 1));
+            Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
+            Assert.Equal(new Color(255, 64, 0), GLThread.Pixel(Left, Middle));
+            Assert.Equal(Color.Black, GLThread.Pixel(Right, Middle));
+
+            LyGLApi.Clear(Color.Black);
+            shader.ParameterOf("DiffuseColor").SetValue(new Vector4(0, 1, 1, 1));
+            shader.ParameterOf("WorldViewProj").SetValue(Matrix.CreateTranslation(1, 0, 0));
+            Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
+            Assert.Equal(Color.Black, GLThread.Pixel(Left, Middle));
+            Assert.Equal(new Color(0, 128, 0), GLThread.Pixel(Right, Middle));
+        });
+    }
+
+    [Fact]
+    public void DrawWithoutIndicesAndWithATexture()
+    {
+        GLThread.Run(() =>
+        {
+            var shader = new TestShader(new BasicEffect(GLThread.Device), "BasicEffect_Texture");
+            var texture = new Texture2D(GLThread.Device, 1, 1);
+            texture.SetData([Color.Blue]);
+            shader.ParameterOf("DiffuseColor").SetValue(Vector4.One);
+            shader.ParameterOf("WorldViewProj").SetValue(Matrix.Identity);
+            shader.ParameterOf("Texture").SetValue(texture);
+            var corners = TestShader.LeftHalf(Color.White);
+            var vertices = TestShader.QuadIndices.Select(i => new VertexPositionTexture(corners[i].Position, Vector2.Zero)).ToArray();
+
+            LyGLApi.Clear(Color.Black);
+            Frame.Shader = shader;
+            Frame.SetVertexBuffers(VBO.Create(VertexPositionTexture.VertexDeclaration, vertices));
+            Frame.DrawElements(GLPrimitiveType.Triangles, 2);
+
+            Assert.Equal(Color.Blue, GLThread.Pixel(Left, Middle));
+            Assert.Equal(Color.Black, GLThread.Pixel(Right, Middle));
+            LyGLApi.Delegates.ActiveTexture(TextureUnit.Texture0 + shader.Applications.Single().Samplers.Values.Single().TextureSlot);
+            Assert.Equal(Fields.Read<int>(texture, "glTexture"), GLQuery.Integer(0x8069 /* GL_TEXTURE_BINDING_2D */));
+        });
+    }
+
+    [Fact]
+    public void DrawingNeedsAShaderAndIndexedDrawingAnIndexBuffer()
+    {
+        GLThread.Run(() =>
+        {
+            Frame.Shader = null;
+            Frame.IndexBuffer = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
+            Assert.Equal("Shader cannot be null!",
+                Assert.Throws<NullReferenceException>(() => Frame.DrawElements(GLPrimitiveType.Triangles, 2)).Message);
+
+            Frame.Shader = TestShader.VertexColor();
+            Frame.IndexBuffer = null;
+            Assert.Equal("IndexBuffer cannot be null during indexed drawing",
+                Assert.Throws<NullReferenceException>(() => Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2)).Message);
+        });
+    }
+
+    [Fact]
+    public void FrameProcessorDrawsTheBuffersItWasGiven()
+    {
+        GLThread.Run(() =>
+        {
+            var processor = new GraphicsFrameProcessor();
+            processor.SetVertexBuffer(VBO.Create(VertexPositionColor.VertexDeclaration, TestShader.LeftHalf(Color.Lime)));
+            processor.SetIndexBuffer(IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices));
+            Frame.Shader = TestShader.VertexColor();
+            Frame.IndexBuffer = null;
+
+            LyGLApi.Clear(Color.Black);
+            processor.Draw();
+            Assert.Equal(Color.Lime, GLThread.Pixel(Left, Middle));
+            Assert.Equal(Color.Black, GLThread.Pixel(Right, Middle));
+
+            processor.SetVertexBuffer(VBO.Create(VertexPositionColor.VertexDeclaration, TestShader.LeftHalf(Color.Red)));
+            processor.Draw();
+            Assert.Equal(Color.Red, GLThread.Pixel(Left, Middle));
+        });
+    }
+
+    [Fact]
+    public void ClearFillsTheBackBufferOrOnlyARectangle()
+    {
+        GLThread.Run(() =>
+        {
+            LyGLApi.Clear(Color.Red);
+            Assert.Equal(Color.Red, GLThread.Pixel(0, 0));
+            Assert.Equal(Color.Red, GLThread.Pixel(GLThread.Size - 1, GLThread.Size - 1));
+
+            var scissor = Frame.Props.Scissor.Clone();
+            LyGLApi.Clear(Color.Blue, new Rectangle(0, 0, Middle, Left));
+            Assert.Equal(Color.Blue, GLThread.Pixel(1, 1));
+            Assert.Equal(Color.Red, GLThread.Pixel(Right, 1));
+            Assert.Equal(Color.Red, GLThread.Pixel(1, Right));
+            Assert.True(Frame.Props.Scissor.Equals(scissor));
+            Assert.False(GLQuery.IsEnabled(0x0C11 /* GL_SCISSOR_TEST */));
+
+            LyGLApi.Clear(Color.Lime, null);
+            Assert.Equal(Color.Lime, GLThread.Pixel(1, 1));
+            Assert.Equal(Color.Lime, GLThread.Pixel(Right, Right));
+        });
+    }
+}
