@@ -29,7 +29,8 @@ public static class Classes
     
     public static Type GetType(string name, bool includeSystem)
     {
-        Type? type = GetTypes(SystemAssemblyFilter(includeSystem)).FirstOrDefault(t => t.FullName == name);
+        Type? type = GetTypes(SystemAssemblyFilter(includeSystem))
+            .FirstOrDefault(t => t.FullName == name || Mixins.TryGetSource(t, out Type source) && source.FullName == name);
          
         if (type is null)
             throw new TypeNotFoundException($"Type \"{name}\" was not found");

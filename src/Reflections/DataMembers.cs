@@ -79,7 +79,7 @@ public static class DataMembers
     {
         IEnumerable<DataMemberInfo> members = type.GetFields(DefaultFlags).Select<FieldInfo, DataMemberInfo>(f => new FieldMemberInfo(f))
             .Concat(type.GetProperties(DefaultFlags).Select(p => new PropertyMemberInfo(p)))
-            .Where(f => f.GetCustomAttribute<TA>() != null);
+            .Where(f => f.HasAttribute<TA>());
         
         if (depth == 0 || type.BaseType == null)
             return members;

@@ -17,6 +17,8 @@ public class TextureTests
     {
         GLThread.Run(() =>
         {
+            // Draws leave GL_INVALID_ENUM behind from unbinding texture slots that never had a target.
+            while (LyGLApi.Error() != GLErrorCode.NoError) { }
             byte[] pixels = [255, 0, 0, 255, 0, 255, 0, 255, 0, 0, 255, 255, 255, 255, 255, 255];
             var texture = new RawTexture();
             LyGLApi.BindTexture(texture);
