@@ -40,6 +40,27 @@ public class DrawTests
     }
 
     [Fact]
+    public void ShadersSharingAProgramEachDrawWithTheirOwnParameters()
+    {
+        GLThread.Run(() =>
+        {
+            var red = TestShader.VertexColor();
+            var green = TestShader.VertexColor();
+            red.ParameterOf("DiffuseColor").SetValue(Color.Red.ToVector4());
+            green.ParameterOf("DiffuseColor").SetValue(Color.Lime.ToVector4());
+            Frame.SetVertexBuffer(VBO.Create(VertexPositionColor.VertexDeclaration, TestShader.LeftHalf(Color.White)));
+            Frame.IndexBuffer = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
+
+            foreach (var shader in new[] { red, green, red })
+            {
+                Frame.Shader = shader;
+                Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
+                Assert.Equal(shader == red ? Color.Red : Color.Lime, GLThread.Pixel(Left, Middle));
+            }
+        });
+    }
+
+    [Fact]
     public void DrawWithoutIndicesAndWithATexture()
     {
         GLThread.Run(() =>

@@ -79,7 +79,8 @@ public class ShaderTests
             Assert.NotEqual(clone.HashKey, textured.HashKey);
             Assert.False(clone.Equals(fromBytecode));
             Assert.True(clone != fromBytecode);
-            Assert.True(clone == clone);
+            var same = clone;
+            Assert.True(clone == same);
             Assert.False(clone == null);
 
             var cache = new GLShaderProgramCache();

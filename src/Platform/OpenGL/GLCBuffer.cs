@@ -2,7 +2,9 @@
  * One constant buffer of a GLShader, taken from MonoGame's ConstantBuffer by reflection. Update
  * copies the values of the parameters written since its last update into its own bytes, laid out
  * as MonoGame's GLSL reads them: each row of a vector or matrix in its own 16-byte register.
- * PlatformApply sends those bytes to the program's vec4 array uniform of the buffer's name.
+ * PlatformApply sends those bytes to the program's vec4 array uniform of the buffer's name when
+ * they changed or when that uniform holds another buffer's bytes: shaders over the same units
+ * share one program.
  */
 using Microsoft.Xna.Framework.Graphics;
 
@@ -15,6 +17,8 @@ internal class GLCBuffer
     private const int RegisterSize = 16;
     private const int ElementSize = 4;
 
+    private static readonly Dictionary<(GLShaderProgram Program, string Name), GLCBuffer> Uploaded = new();
+
     private readonly byte[] buffer;
     private readonly string name;
     private readonly int[] parameters;
@@ -22,7 +26,6 @@ internal class GLCBuffer
 
     private ulong stateKey;
     private bool dirty = true;
-    private GLShaderProgram? lastProgram;
 
     private GLCBuffer(int size, string name, int[] parameters, int[] offsets)
     {
@@ -55,7 +58,8 @@ internal class GLCBuffer
 
     internal unsafe void PlatformApply(GLShaderProgram program)
     {
-        if (!dirty && program == lastProgram)
+        var uniform = (program, name);
+        if (!dirty && Uploaded.GetValueOrDefault(uniform) == this)
             return;
 
         fixed (byte* bytes = buffer)
@@ -63,7 +67,7 @@ internal class GLCBuffer
             LyGLApi.Delegates.Uniform4(program.GetUniformLocation(name), buffer.Length / RegisterSize, (float*)bytes);
         }
 
-        lastProgram = program;
+        Uploaded[uniform] = this;
         dirty = false;
     }
 
