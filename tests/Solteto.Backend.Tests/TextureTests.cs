@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Solteto.Backend.Platform.OpenGL;
 using Solteto.Backend.Platform.OpenGL.Enumeration;
 using Solteto.Backend.Reflections;
+using Solteto.Backend.Util;
 
 using Xunit;
 
@@ -24,7 +25,7 @@ public class TextureTests
             LyGLApi.BindTexture(texture);
             LyGLApi.PixelStore(PixelStoreParameter.UnpackAlignment, 1);
             using var handle = pixels.AsMemory().Pin();
-            unsafe { LyGLApi.TexImage2D(texture.TextureTarget, 0, PixelInternalFormat.Rgba8, 2, 2, 0, PixelFormat.Rgba, PixelType.UnsignedByte, (nint)handle.Pointer); }
+            LyGLApi.TexImage2D(texture.TextureTarget, 0, PixelInternalFormat.Rgba8, 2, 2, 0, PixelFormat.Rgba, PixelType.UnsignedByte, handle.IntPtr());
             LyGLApi.TexParameter(texture.TextureTarget, TextureParameterName.TextureMinFilter, GL_NEAREST);
             LyGLApi.GenerateMipMaps(GenerateMipmapTarget.Texture2D);
             LyGLApi.Finish();
@@ -50,7 +51,7 @@ public class TextureTests
             var texture = new RawTexture();
             LyGLApi.BindTexture(texture.TextureTarget, texture.ID);
             using var handle = block.AsMemory().Pin();
-            unsafe { LyGLApi.CompressedTexImage2D(texture.TextureTarget, 0, PixelInternalFormat.CompressedRgbS3tcDxt1Ext, 4, 4, 0, block.Length, (nint)handle.Pointer); }
+            LyGLApi.CompressedTexImage2D(texture.TextureTarget, 0, PixelInternalFormat.CompressedRgbS3tcDxt1Ext, 4, 4, 0, block.Length, handle.IntPtr());
 
             var read = new byte[block.Length];
             LyGLApi.GetCompressedTexImage2D(texture, 0, read);
