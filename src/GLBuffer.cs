@@ -45,11 +45,11 @@ public abstract class GLBuffer : GLResource
 
     public void SetData<T>(T[] data, int bufferOffset = 0, int dataOffset = 0, int? length = null)
         where T : struct
-        => SetData<T>(data.AsMemory(dataOffset, length ?? data.Length), bufferOffset);
+        => SetData<T>(data.AsMemory(dataOffset, length ?? data.Length - dataOffset), bufferOffset);
     
     public void SetDataUnchecked<T>(T[] data, int bufferOffset = 0, int dataOffset = 0, int? length = null)
         where T : struct
-        => SetDataUnchecked<T>(data.AsMemory(dataOffset, length ?? data.Length), bufferOffset);
+        => SetDataUnchecked<T>(data.AsMemory(dataOffset, length ?? data.Length - dataOffset), bufferOffset);
 
     public void SetData<T>(ReadOnlyMemory<T> data, int bufferOffset = 0)
         where T : struct

@@ -17,7 +17,7 @@ public class IBO : GLBuffer
     private readonly int elementSize;
 
     public static IBO Create<T>(IndexElementSize indexElementSize, T[] data, int offset = 0, int? length = null, BufferUsage bufferUsage = BufferUsage.WriteOnly)
-        => Create<T>(indexElementSize, data.AsMemory(offset, length ?? data.Length), bufferUsage);
+        => Create<T>(indexElementSize, data.AsMemory(offset, length ?? data.Length - offset), bufferUsage);
 
     public static IBO Create<T>(IndexElementSize indexElementSize, ReadOnlyMemory<T> data, BufferUsage bufferUsage = BufferUsage.WriteOnly)
     {
@@ -43,7 +43,7 @@ public class IBO : GLBuffer
         
         nint ptr = LyGLApi.Delegates.MapBuffer(BufferType, BufferAccess.ReadOnly);
 
-        ptr = new nint(ptr.ToInt64());
+        ptr = new nint(ptr.ToInt64() + offset * th);
         
         int c = count ?? Count;
         T[] data = new T[c];

@@ -41,7 +41,7 @@ public class VBO : GLBuffer
     /// <typeparam name="T">value type</typeparam>
     /// <returns>generated VBO</returns>
     public static VBO Create<T>(VertexDeclaration vertexDeclaration, T[] data, int offset = 0, int? length = null, BufferUsage bufferUsage = BufferUsage.None)
-        => Create<T>(vertexDeclaration, data.AsMemory(offset, length ?? data.Length), bufferUsage);
+        => Create<T>(vertexDeclaration, data.AsMemory(offset, length ?? data.Length - offset), bufferUsage);
 
     /// <summary>
     /// Wrapper creation function for creating a VBO from a VertexDeclaration & value array

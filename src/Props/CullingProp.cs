@@ -23,7 +23,7 @@ public class CullingProp : GLProp
     }
 
     public CullingProp(MGCullMode cullMode)
-        : this(cullMode == MGCullMode.None ? FaceMode.None : FaceMode.Back, cullMode == MGCullMode.CullClockwiseFace) { }
+        : this(cullMode == MGCullMode.None ? FaceMode.None : FaceMode.Back, cullMode == MGCullMode.CullCounterClockwiseFace) { }
 
     public static CullingProp Default => new(FaceMode.Back);
 

@@ -67,7 +67,7 @@ public static class DataMembers
         if (depth == 0 || type.BaseType == null)
             return members;
         
-        return members.Concat(FindAll(type.BaseType, depth - 1)).Distinct();
+        return members.Concat(FindAll(type.BaseType, depth - 1)).DistinctBy(m => (m.MemberInfo.Module, m.MemberInfo.MetadataToken));
     }
 
     public static IEnumerable<DataMemberInfo> FindAllWith<TA>(object obj, int depth = 0)
@@ -84,6 +84,6 @@ public static class DataMembers
         if (depth == 0 || type.BaseType == null)
             return members;
         
-        return members.Concat(FindAllWith<TA>(type.BaseType, depth - 1)).Distinct();
+        return members.Concat(FindAllWith<TA>(type.BaseType, depth - 1)).DistinctBy(m => (m.MemberInfo.Module, m.MemberInfo.MetadataToken));
     }
 }

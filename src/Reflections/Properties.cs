@@ -83,7 +83,7 @@ public static class Properties
         var props = type.GetProperties(DefaultFlags);
         return depth == 0 || type.BaseType == null
             ? props
-            : props.Concat(FindAll(type.BaseType, depth - 1)).Distinct();
+            : props.Concat(FindAll(type.BaseType, depth - 1)).DistinctBy(p => (p.Module, p.MetadataToken));
     }
 
     public static IEnumerable<PropertyInfo> FindAllWith<TA>(object obj, int depth = 0) where TA : System.Attribute
@@ -97,6 +97,6 @@ public static class Properties
         var props = type.GetProperties(DefaultFlags).Where(p => p.GetCustomAttribute<TA>() != null);
         return depth == 0 || type.BaseType == null
             ? props
-            : props.Concat(FindAllWith<TA>(type.BaseType, depth - 1)).Distinct();
+            : props.Concat(FindAllWith<TA>(type.BaseType, depth - 1)).DistinctBy(p => (p.Module, p.MetadataToken));
     }
 }

@@ -162,7 +162,7 @@ public static class Frame
     private static void ApplyVertexBuffers(int baseVertex) {
         bool anyBufferChanged = false;
 
-        foreach (int i in VertexBuffers.IsDirty ? VertexBuffers.DirtyVertexBuffers : VertexBuffers.SetVertexBuffers) {
+        foreach (int i in VertexBuffers.SetVertexBuffers) {
             VBO buffer = VertexBuffers[i];
 
             VertexDeclaration declaration = buffer.VertexDeclaration;
@@ -173,7 +173,7 @@ public static class Frame
 
             VertexBuffers.BindingData binding = VertexBuffers.Bindings[i];
 
-            if (binding.ID != buffer.ID || binding.VertexOffset != vertexOffset ||
+            if (VertexBuffers.IsDirty || binding.ID != buffer.ID || binding.VertexOffset != vertexOffset ||
                 binding.InstanceFrequency != buffer.InstanceFrequency || binding.AttributeElements != attributeElements
                ) {
                 anyBufferChanged = true;

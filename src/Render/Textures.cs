@@ -44,7 +44,7 @@ internal class Textures
     {
         for (int i = lastMaxTextureIndex; i >= 0; i--)
         {
-            if (SetTextureSlots.Contains(i))
+            if (SetTextureSlots.Contains(i) || textureSlots[i] == null)
             {
                 continue;
             }

@@ -32,18 +32,18 @@ internal class VertexBuffers
 
     public void SetVertexBuffer(int index, VBO vertexBuffer)
     {
+        if (awaitingClear)
+        {
+            SetVertexBuffers.Clear();
+            awaitingClear = false;
+        }
+
         if (vertexBufferArray[index] == vertexBuffer)
         {
             SetVertexBuffers.Add(index);
             vertexBufferArray[index] = vertexBuffer;
 
             return;
-        }
-
-        if (awaitingClear)
-        {
-            SetVertexBuffers.Clear();
-            awaitingClear = false;
         }
 
         SetVertexBuffers.Add(index);

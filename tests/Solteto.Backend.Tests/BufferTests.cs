@@ -25,6 +25,11 @@ public class BufferTests
 
             vbo.SetDataUnchecked([Vertices[1]], bufferOffset: 2);
             Assert.Equal([Vertices[0], replacement, Vertices[1], Vertices[3]], vbo.GetData<VertexPositionColor>());
+
+            vbo.SetData(Vertices, bufferOffset: 1, dataOffset: 2);
+            vbo.SetDataUnchecked(Vertices, bufferOffset: 3, dataOffset: 3);
+            Assert.Equal([Vertices[0], Vertices[2], Vertices[3], Vertices[3]], vbo.GetData<VertexPositionColor>());
+            Assert.Equal(Vertices[1..], VBO.Create(VertexPositionColor.VertexDeclaration, Vertices, offset: 1).GetData<VertexPositionColor>());
         });
     }
 
@@ -49,12 +54,13 @@ public class BufferTests
             ibo.SetData(new short[] { 9, 8 }, bufferOffset: 2);
             Assert.Equal(new short[] { 0, 1, 9, 8, 4 }, ibo.GetData<short>());
             Assert.Equal(new byte[] { 0, 0, 1, 0 }, ibo.GetData<byte>(count: 4));
+            Assert.Equal(new short[] { 9, 8 }, ibo.GetData<short>(count: 2, offset: 2));
 
             Assert.Throws<FormatException>(() => ibo.SetData(new int[] { 7 }, bufferOffset: 1));
             ibo.SetDataUnchecked(new int[] { 0x00070006 }, bufferOffset: 1);
             Assert.Equal(new short[] { 0, 6, 7, 8, 4 }, ibo.GetData<short>());
 
-            var wide = IBO.Create(IndexElementSize.ThirtyTwoBits, new int[] { 70000, 1 });
+            var wide = IBO.Create(IndexElementSize.ThirtyTwoBits, new int[] { 5, 70000, 1 }, offset: 1);
             Assert.Equal(new[] { 70000, 1 }, wide.GetData<int>());
         });
     }

@@ -40,7 +40,34 @@ public class DrawTests
     }
 
     [Fact]
-    public void ShadersSharingAProgramEachDrawWithTheirOwnParameters()
+    public void SeveralVertexBuffersDrawTogetherAcrossDraws()
+    {
+        GLThread.Run(() =>
+        {
+            var corners = TestShader.LeftHalf(Color.Red);
+            VBO Buffer<T>(VertexElementFormat format, VertexElementUsage usage, T[] data) where T : struct
+                => VBO.Create(new VertexDeclaration(new VertexElement(0, format, usage, 0)), data);
+            VBO Colours(Color color) => Buffer(VertexElementFormat.Color, VertexElementUsage.Color, corners.Select(_ => color).ToArray());
+            var positions = Buffer(VertexElementFormat.Vector3, VertexElementUsage.Position, corners.Select(v => v.Position).ToArray());
+            var (cyan, yellow) = (Colours(Color.Cyan), Colours(Color.Yellow));
+            Frame.Shader = TestShader.VertexColor();
+            Frame.IndexBuffer = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
+
+            // The unchanged positions stay in the second draw; the yellow slot, kept through the
+            // interleaved draw, points into its own buffer again in the last.
+            foreach (var (buffers, colour) in new[] { (new[] { positions, cyan }, Color.Cyan), ([positions, yellow], Color.Yellow),
+                         ([VBO.Create(VertexPositionColor.VertexDeclaration, corners)], Color.Red), ([positions, yellow], Color.Yellow) })
+            {
+                LyGLApi.Clear(Color.Black);
+                Frame.SetVertexBuffers(buffers);
+                Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
+                Assert.Equal(colour, GLThread.Pixel(Left, Middle));
+            }
+        });
+    }
+
+    [Fact]
+    public void EveryProgramDrawsWithItsShadersCurrentParameters()
     {
         GLThread.Run(() =>
         {
@@ -56,6 +83,15 @@ public class DrawTests
                 Frame.Shader = shader;
                 Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
                 Assert.Equal(shader == red ? Color.Red : Color.Lime, GLThread.Pixel(Left, Middle));
+            }
+
+            // The second pass draws over the first, each with its own program.
+            Frame.Shader = TestShader.TwoPasses();
+            foreach (var colour in new[] { Color.Red, Color.Lime })
+            {
+                Frame.Shader.ParameterOf("DiffuseColor").SetValue(colour.ToVector4());
+                Frame.DrawElementsIndexed(GLPrimitiveType.Triangles, 2);
+                Assert.Equal(colour, GLThread.Pixel(Left, Middle));
             }
         });
     }
@@ -83,6 +119,14 @@ public class DrawTests
             Assert.Equal(Color.Black, GLThread.Pixel(Right, Middle));
             LyGLApi.Delegates.ActiveTexture(TextureUnit.Texture0 + shader.Applications.Single().Samplers.Values.Single().TextureSlot);
             Assert.Equal(Fields.Read<int>(texture, "glTexture"), GLQuery.Integer(0x8069 /* GL_TEXTURE_BINDING_2D */));
+
+            // Two programs without textures: the first unbinds the texture, the second has none to unbind.
+            foreach (var technique in new[] { "BasicEffect", "BasicEffect_NoFog" })
+            {
+                Frame.Shader = new TestShader(new BasicEffect(GLThread.Device), technique);
+                Frame.DrawElements(GLPrimitiveType.Triangles, 2);
+            }
+            Assert.Equal(GLErrorCode.NoError, LyGLApi.Error());
         });
     }
 

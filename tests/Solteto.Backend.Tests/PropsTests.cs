@@ -63,7 +63,7 @@ public class PropsTests
 
         Assert.Equal(PolygonFillType.Line, props.Fill.FillType);
         Assert.Equal(FaceMode.Back, props.Culling.FaceMode);
-        Assert.True(props.Culling.Clockwise);
+        Assert.False(props.Culling.Clockwise);
         Assert.False(props.DepthClip.Enabled);
         Assert.True(props.Scissor.Enabled);
         Assert.Equal(scissor, props.Scissor.ScissorRectangle);
@@ -80,7 +80,7 @@ public class PropsTests
         Assert.Throws<ArgumentOutOfRangeException>(() => GLProp.DefaultOf(typeof(string)));
 
         Assert.Equal(FaceMode.None, ((CullingProp)CullMode.None).FaceMode);
-        Assert.False(((CullingProp)CullMode.CullCounterClockwiseFace).Clockwise);
+        Assert.True(((CullingProp)CullMode.CullCounterClockwiseFace).Clockwise);
         Assert.Equal(PolygonFillType.Fill, ((FillProp)FillMode.Solid).FillType);
         Assert.Same(BlendState.Opaque, ((BlendStateProp)BlendState.Opaque).BlendState);
         Assert.Equal(CompareFunction.Less, ((DepthBufferFunctionProp)CompareFunction.Less).Function);

@@ -64,8 +64,9 @@ public class ReflectionTests
 
         Properties.Write(holder, "Name", "changed");
         Assert.Equal("changed", Properties.Read<string>(holder, "Name"));
-        Assert.Equal(["TaggedProperty"], Properties.FindAllWith<MarkerAttribute>(holder).Select(p => p.Name));
-        Assert.Contains(Properties.FindAll<Holder>(depth: 1), p => p.Name == "BaseProperty");
+        Assert.Equal(["TaggedProperty", "BaseProperty"], Properties.FindAllWith<MarkerAttribute>(holder).Select(p => p.Name));
+        Assert.Equal(["TaggedProperty", "BaseProperty"], Properties.FindAllWith<MarkerAttribute>(typeof(Holder), depth: 1).Select(p => p.Name));
+        Assert.Single(Properties.FindAll<Holder>(depth: 1), p => p.Name == "BaseProperty");
     }
 
     [Fact]
@@ -88,8 +89,9 @@ public class ReflectionTests
         Assert.Contains(DataMembers.FindAll(holder), m => m.Name == "secret");
         Assert.DoesNotContain(DataMembers.FindAll<Holder>(), m => m.Name == "baseTagged");
         Assert.Contains(DataMembers.FindAll<Holder>(depth: 1), m => m.Name == "baseTagged");
-        Assert.Equal(["Tagged", "TaggedProperty"], DataMembers.FindAllWith<MarkerAttribute>(holder).Select(m => m.Name));
-        Assert.Equal(["Tagged", "TaggedProperty", "baseTagged"],
+        Assert.Single(DataMembers.FindAll<Holder>(depth: 1), m => m.Name == "BaseProperty");
+        Assert.Equal(["Tagged", "TaggedProperty", "BaseProperty"], DataMembers.FindAllWith<MarkerAttribute>(holder).Select(m => m.Name));
+        Assert.Equal(["Tagged", "TaggedProperty", "BaseProperty", "baseTagged"],
             DataMembers.FindAllWith<MarkerAttribute>(typeof(Holder), DataMembers.IgnoreDepth).Select(m => m.Name));
     }
 
@@ -197,7 +199,7 @@ public class Circle : Shape
 public class HolderBase
 {
     [Marker] private int baseTagged;
-    public int BaseProperty { get; set; }
+    [Marker] public int BaseProperty { get; set; }
 }
 
 public class Holder : HolderBase

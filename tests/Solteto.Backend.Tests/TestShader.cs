@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Solteto.Backend.Platform.OpenGL;
+using Solteto.Backend.Reflections;
 
 namespace Solteto.Backend.Tests;
 
@@ -19,9 +20,23 @@ internal class TestShader : GLShader
     {
     }
 
-    public static TestShader VertexColor()
+    public static TestShader VertexColor() => VertexColor(new BasicEffect(GLThread.Device));
+
+    /// <summary>
+    /// The vertex colour pass, then BasicEffect's plain pass: a program of its own over the same
+    /// constant buffers.
+    /// </summary>
+    public static TestShader TwoPasses()
     {
-        var shader = new TestShader(new BasicEffect(GLThread.Device), "BasicEffect_VertexColor");
+        var effect = new BasicEffect(GLThread.Device);
+        var passes = effect.Techniques["BasicEffect_VertexColor"].Passes;
+        Fields.Write(passes, "_passes", new[] { passes[0], effect.Techniques["BasicEffect"].Passes[0] });
+        return VertexColor(effect);
+    }
+
+    private static TestShader VertexColor(Effect effect)
+    {
+        var shader = new TestShader(effect, "BasicEffect_VertexColor");
         shader.ParameterOf("DiffuseColor").SetValue(Vector4.One);
         shader.ParameterOf("WorldViewProj").SetValue(Matrix.Identity);
         return shader;

@@ -2,9 +2,9 @@
  * One constant buffer of a GLShader, taken from MonoGame's ConstantBuffer by reflection. Update
  * copies the values of the parameters written since its last update into its own bytes, laid out
  * as MonoGame's GLSL reads them: each row of a vector or matrix in its own 16-byte register.
- * PlatformApply sends those bytes to the program's vec4 array uniform of the buffer's name when
- * they changed or when that uniform holds another buffer's bytes: shaders over the same units
- * share one program.
+ * PlatformApply sends those bytes to the program's vec4 array uniform of the buffer's name unless
+ * that uniform holds this buffer's latest write: shaders over the same units share one program,
+ * and each pass of a technique has a program of its own.
  */
 using Microsoft.Xna.Framework.Graphics;
 
@@ -17,7 +17,7 @@ internal class GLCBuffer
     private const int RegisterSize = 16;
     private const int ElementSize = 4;
 
-    private static readonly Dictionary<(GLShaderProgram Program, string Name), GLCBuffer> Uploaded = new();
+    private static readonly Dictionary<(GLShaderProgram Program, string Name), (GLCBuffer Buffer, int Version)> Uploaded = new();
 
     private readonly byte[] buffer;
     private readonly string name;
@@ -25,7 +25,7 @@ internal class GLCBuffer
     private readonly int[] offsets;
 
     private ulong stateKey;
-    private bool dirty = true;
+    private int version;
 
     private GLCBuffer(int size, string name, int[] parameters, int[] offsets)
     {
@@ -50,7 +50,7 @@ internal class GLCBuffer
                 continue;
 
             Write(offsets[i], parameter);
-            dirty = true;
+            version++;
         }
 
         stateKey = GLShader.Parameter.NextStateKey;
@@ -59,7 +59,7 @@ internal class GLCBuffer
     internal unsafe void PlatformApply(GLShaderProgram program)
     {
         var uniform = (program, name);
-        if (!dirty && Uploaded.GetValueOrDefault(uniform) == this)
+        if (Uploaded.GetValueOrDefault(uniform) == (this, version))
             return;
 
         fixed (byte* bytes = buffer)
@@ -67,8 +67,7 @@ internal class GLCBuffer
             LyGLApi.Delegates.Uniform4(program.GetUniformLocation(name), buffer.Length / RegisterSize, (float*)bytes);
         }
 
-        Uploaded[uniform] = this;
-        dirty = false;
+        Uploaded[uniform] = (this, version);
     }
 
     /// <summary>
