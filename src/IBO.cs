@@ -21,11 +21,14 @@ public class IBO : GLBuffer
 
     public static IBO Create<T>(IndexElementSize indexElementSize, ReadOnlyMemory<T> data, BufferUsage bufferUsage = BufferUsage.WriteOnly)
     {
-        using MemoryHandle handle = data.Pin();
-        return new IBO(indexElementSize, data.Length, bufferUsage, handle.IntPtr())
+        MemoryHandle handle = data.Pin();
+        IBO ibo = new IBO(indexElementSize, data.Length, bufferUsage, handle.IntPtr())
         {
             DataType = typeof(T)
         };
+        // Unpinned on the main thread after the upload, which may wait there for the next Update.
+        LyBackend.Threading.DisposeOf(handle);
+        return ibo;
     }
     
     public IBO(IndexElementSize indexElementSize, int indexCount, BufferUsage bufferUsage = BufferUsage.WriteOnly, nint data = 0) 

@@ -53,11 +53,14 @@ public class VBO : GLBuffer
     /// <returns>generated VBO</returns>
     public static VBO Create<T>(VertexDeclaration vertexDeclaration, ReadOnlyMemory<T> data, BufferUsage bufferUsage = BufferUsage.None)
     {
-        using MemoryHandle handle = data.Pin();
-        return new VBO(vertexDeclaration, data.Length, bufferUsage, handle.IntPtr())
+        MemoryHandle handle = data.Pin();
+        VBO vbo = new VBO(vertexDeclaration, data.Length, bufferUsage, handle.IntPtr())
         {
             DataType = typeof(T)
         };
+        // Unpinned on the main thread after the upload, which may wait there for the next Update.
+        LyBackend.Threading.DisposeOf(handle);
+        return vbo;
     }
 
     /// <summary>
@@ -75,6 +78,7 @@ public class VBO : GLBuffer
 
     public override void Dispose()
     {
+        base.Dispose();
         GC.SuppressFinalize(this);
     }
 

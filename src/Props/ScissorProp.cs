@@ -87,9 +87,8 @@ public class ScissorProp: GLProp
         force = true;
         if (isDirty == 0 && !force) return;
 
-        if (force || (isDirty & RectangleDirty) > 0)
+        if ((force || (isDirty & RectangleDirty) > 0) && scissorRect.HasValue)
         {
-            if (!scissorRect.HasValue) return;
             var scissorRectRef = scissorRect.Value;
             var backBufferHeight = LyBackend.GraphicsDevice.PresentationParameters.BackBufferHeight;
             // Flips Y to a bottom-left origin. For example, with a back buffer 720 high, a

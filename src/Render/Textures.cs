@@ -21,6 +21,7 @@ internal class Textures
     {
         Texture oldTexture = textureSlots[index];
         SetTextureSlots.Add(index);
+        maxTextureIndex = Math.Max(index, maxTextureIndex);
 
         if (oldTexture == texture)
         {
@@ -36,8 +37,6 @@ internal class Textures
         {
             textureTargets[index] = texture.GetTextureTarget();
         }
-
-        maxTextureIndex = Math.Max(index, maxTextureIndex);
     }
 
     internal void UnbindUnused()

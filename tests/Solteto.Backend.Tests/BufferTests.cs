@@ -62,22 +62,33 @@ public class BufferTests
 
             var wide = IBO.Create(IndexElementSize.ThirtyTwoBits, new int[] { 5, 70000, 1 }, offset: 1);
             Assert.Equal(new[] { 70000, 1 }, wide.GetData<int>());
+
+            // Created on another thread, the buffer is uploaded at the next Update: until then it
+            // holds the data that the caller has let go.
+            var indices = new WeakReference(null);
+            var queued = Task.Run(() => IBO.Create(IndexElementSize.SixteenBits, (short[])(indices.Target = new short[] { 5, 6, 7 }))).Result;
+            GC.Collect();
+            Assert.True(indices.IsAlive);
+            LyBackend.Update();
+            Assert.Equal(new short[] { 5, 6, 7 }, queued.GetData<short>());
         });
     }
 
     [Fact]
-    public void DisposedIndexBufferIsDeletedAtTheNextUpdate()
+    public void DisposedBuffersAreDeletedAtTheNextUpdate()
     {
         GLThread.Run(() =>
         {
-            var ibo = IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices);
-            Assert.True(GLQuery.IsBuffer(ibo.ID));
+            foreach (GLBuffer buffer in new GLBuffer[] { IBO.Create(IndexElementSize.SixteenBits, TestShader.QuadIndices), VBO.Create(VertexPositionColor.VertexDeclaration, Vertices) })
+            {
+                Assert.True(GLQuery.IsBuffer(buffer.ID));
 
-            ibo.Dispose();
-            Assert.True(GLQuery.IsBuffer(ibo.ID));
+                buffer.Dispose();
+                Assert.True(GLQuery.IsBuffer(buffer.ID));
 
-            LyBackend.Update();
-            Assert.False(GLQuery.IsBuffer(ibo.ID));
+                LyBackend.Update();
+                Assert.False(GLQuery.IsBuffer(buffer.ID));
+            }
         });
     }
 }

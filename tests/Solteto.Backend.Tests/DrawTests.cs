@@ -127,6 +127,23 @@ public class DrawTests
                 Frame.DrawElements(GLPrimitiveType.Triangles, 2);
             }
             Assert.Equal(GLErrorCode.NoError, LyGLApi.Error());
+
+            // The second slot's texture, bound again by another shader over the same program, is
+            // unbound by the next program without textures.
+            TestShader Dual()
+            {
+                var dual = new TestShader(new DualTextureEffect(GLThread.Device), "DualTextureEffect");
+                dual.ParameterOf("Texture").SetValue(texture);
+                dual.ParameterOf("Texture2").SetValue(texture);
+                return dual;
+            }
+            foreach (var next in new[] { Dual(), Dual(), new TestShader(new BasicEffect(GLThread.Device), "BasicEffect") })
+            {
+                Frame.Shader = next;
+                Frame.DrawElements(GLPrimitiveType.Triangles, 2);
+            }
+            LyGLApi.Delegates.ActiveTexture(TextureUnit.Texture0 + 1);
+            Assert.Equal(0, GLQuery.Integer(0x8069 /* GL_TEXTURE_BINDING_2D */));
         });
     }
 

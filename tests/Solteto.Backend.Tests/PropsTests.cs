@@ -144,6 +144,12 @@ public class PropsTests
                 Assert.False(GLQuery.IsEnabled(GL_POLYGON_OFFSET_FILL));
                 Assert.False(GLQuery.IsEnabled(GL_SCISSOR_TEST));
                 Assert.True(GLQuery.IsEnabled(GL_DEPTH_TEST));
+
+                // A scissor without a rectangle, as one made before the device exists, still turns the test on.
+                props.Scissor.ScissorRectangle = null;
+                props.Scissor.Enabled = true;
+                LyBackend.ApplyGLProps(props);
+                Assert.True(GLQuery.IsEnabled(GL_SCISSOR_TEST));
             }
             finally
             {

@@ -22,6 +22,7 @@ internal class GLShaderProgram : GLResource
         if (!LyGLApi.CreateShaderProgram(vertexShader, pixelShader, out var shaderProgram))
         {
             Console.WriteLine(LyGLApi.Delegates.GetProgramInfoLog(shaderProgram));
+            ID = shaderProgram;
             LyBackend.Threading.DisposeOf(this);
             throw new InvalidOperationException("Unable to link effect program");
         }
