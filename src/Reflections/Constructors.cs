@@ -14,7 +14,7 @@ public static class Constructors
         => (T)Construct(typeof(T), args)!;
 
     public static object? Construct(Type type, params object[]? args)
-        => Activator.CreateInstance(type.Mixin(), DataMembers.DefaultFlags , BasicBinder.Instance, args, null);
+        => Activator.CreateInstance(type.Mixin(), DefaultFlags, BasicBinder.Instance, args, null);
     
     public static object? Construct(Type type)
         => Construct(type, []);

@@ -22,8 +22,9 @@ public static class Methods
 
     public static Method Find(Type type, string name)
     {
-        return new Method(type.GetMethod(name,
-            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static));
+        // Of overloads, the one with the fewest parameters.
+        return new Method(type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
+            .Where(m => m.Name == name).MinBy(m => m.GetParameters().Length) ?? throw new MissingMethodException(type.FullName, name));
     }
 
     public static IEnumerable<Method> FindAll(Type type, string name = null,
@@ -39,11 +40,11 @@ public static class Methods
 
     public static object Invoke(Type type, string name, params object[] args)
     {
-        return Find(type, name).Invoke(null, args);
+        return type.InvokeMember(name, DefaultFlags | BindingFlags.InvokeMethod, null, null, args);
     }
 
     public static object Invoke(object instance, string name, params object[] args)
     {
-        return Find(instance, name).Invoke(instance, args);
+        return instance.GetType().InvokeMember(name, DefaultFlags | BindingFlags.InvokeMethod, null, instance, args);
     }
 }

@@ -36,5 +36,6 @@ public class StaticMethod(MethodInfo method) : MethodInfo
     public override MethodInfo GetBaseDefinition() => bg.GetBaseDefinition();
 
     public override ICustomAttributeProvider ReturnTypeCustomAttributes => bg.ReturnTypeCustomAttributes;
+    public override Type ReturnType => bg.ReturnType;
 
 }

@@ -10,15 +10,15 @@ public static class MemberExtensions
         => fieldInfo.IsPrivate ? Reflections.Visibility.Private : 
             fieldInfo.IsPublic ? Reflections.Visibility.Public : 
             Reflections.Visibility.Private |
-            (fieldInfo.IsFamily || fieldInfo.IsFamilyOrAssembly ? Reflections.Visibility.Protected : Reflections.Visibility.Private) |
-            (fieldInfo.IsAssembly || fieldInfo.IsFamilyOrAssembly ? Reflections.Visibility.Internal : Reflections.Visibility.Private);
+            (fieldInfo.IsFamily || fieldInfo.IsFamilyOrAssembly || fieldInfo.IsFamilyAndAssembly ? Reflections.Visibility.Protected : Reflections.Visibility.Private) |
+            (fieldInfo.IsAssembly || fieldInfo.IsFamilyOrAssembly || fieldInfo.IsFamilyAndAssembly ? Reflections.Visibility.Internal : Reflections.Visibility.Private);
     
     public static Visibility Visibility(this MethodInfo methodInfo)
         => methodInfo.IsPrivate ? Reflections.Visibility.Private : 
             methodInfo.IsPublic ? Reflections.Visibility.Public : 
             Reflections.Visibility.Private |
-            (methodInfo.IsFamily || methodInfo.IsFamilyOrAssembly ? Reflections.Visibility.Protected : Reflections.Visibility.Private) |
-            (methodInfo.IsAssembly || methodInfo.IsFamilyOrAssembly ? Reflections.Visibility.Internal : Reflections.Visibility.Private);
+            (methodInfo.IsFamily || methodInfo.IsFamilyOrAssembly || methodInfo.IsFamilyAndAssembly ? Reflections.Visibility.Protected : Reflections.Visibility.Private) |
+            (methodInfo.IsAssembly || methodInfo.IsFamilyOrAssembly || methodInfo.IsFamilyAndAssembly ? Reflections.Visibility.Internal : Reflections.Visibility.Private);
     
     public static Visibility GetterVisibility(this PropertyInfo propertyInfo)
         => propertyInfo.GetMethod!.Visibility();

@@ -104,6 +104,9 @@ public class ReflectionTests
         Assert.Equal(5, Methods.FindStatic(typeof(Holder), "Add").Invoke(2, 3));
         Assert.Equal(7, Methods.Invoke(typeof(Holder), "Add", 3, 4));
         Assert.Single(Methods.FindAll(typeof(Holder), "Twice"));
+        Assert.Equal("Show", Methods.Find<Holder>("Show").Name);
+        Assert.Equal("text x", Methods.Invoke(typeof(Holder), "Show", "x"));
+        Assert.Equal("number 2", Methods.Invoke(typeof(Holder), "Show", 2));
 
         Assert.Equal(1, Fields.Read<int>(Constructors.Construct<Holder>(), "secret"));
         Assert.IsType<Motor>(Constructors.ConstructImplementation<Engine>());
@@ -126,6 +129,8 @@ public class ReflectionTests
         Assert.Equal(Visibility.Protected, Of("family"));
         Assert.Equal(Visibility.Internal, Of("inside"));
         Assert.Equal(Visibility.Protected | Visibility.Internal, Of("either"));
+        Assert.Equal(Visibility.Protected | Visibility.Internal, Of("both"));
+        Assert.Equal(Visibility.Protected | Visibility.Internal, Methods.Find<Holder>("Derived").Base.Visibility());
         Assert.Equal(Visibility.Private, Methods.Find<Holder>("Twice").Base.Visibility());
         Assert.Equal(Visibility.Private, Properties.Find<Holder>("Name").GetterVisibility());
         Assert.Equal(Visibility.Protected, Properties.Find<Holder>("TaggedProperty").SetterVisibility());
@@ -210,6 +215,7 @@ public class Holder : HolderBase
     protected int family;
     internal int inside;
     protected internal int either;
+    private protected int both;
 
     private Holder()
     {
@@ -222,6 +228,9 @@ public class Holder : HolderBase
 
     private int Twice(int value) => value * 2;
     private static int Add(int a, int b) => a + b;
+    private static string Show(int value) => $"number {value}";
+    private static string Show(string value) => $"text {value}";
+    private protected void Derived() { }
 }
 
 public abstract class Engine;
