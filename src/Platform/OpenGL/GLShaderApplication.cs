@@ -43,7 +43,7 @@ internal class GLShaderApplication
     
     internal DictionaryView<int, GLShaderUnit.SamplerInfo> Samplers => new([VertexShader.Samplers, PixelShader.Samplers]);
 
-    internal Boolean Apply(ref GLShaderProgram currentProgram, ConstantBufferData[] constantBuffers, bool shaderDirty)
+    internal bool Apply(ref GLShaderProgram currentProgram, ConstantBufferData[] constantBuffers, bool shaderDirty)
     {
         var program = ShaderProgramCache.GetProgram(VertexShader, PixelShader);
         var newProgram = currentProgram != program;
@@ -87,7 +87,7 @@ internal class GLShaderApplication
     /// The caller's array must hold at least bufferData.Length slots; the return value is that
     /// count.
     /// </summary>
-    internal Int32 SetCBuffers(ConstantBufferData[] constantBuffers)
+    internal int SetCBuffers(ConstantBufferData[] constantBuffers)
     {
         for (var i = 0; i < bufferData.Length; ++i)
         {

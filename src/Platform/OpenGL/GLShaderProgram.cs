@@ -10,7 +10,7 @@ internal class GLShaderProgram : GLResource
     internal readonly GLShaderUnit VertexShader;
     internal readonly GLShaderUnit PixelShader;
     
-    private readonly Dictionary<String, Int32> uniformLocations = new();
+    private readonly Dictionary<string, int> uniformLocations = new();
 
     public GLShaderProgram(GLShaderUnit vertexShader, GLShaderUnit pixelShader)
     {
@@ -39,7 +39,7 @@ internal class GLShaderProgram : GLResource
     
     public void Activate() => LyGLApi.ActiveShaderProgram(this);
     
-    public Int32 GetUniformLocation(String name)
+    public int GetUniformLocation(string name)
     {
         if (uniformLocations.TryGetValue(name, out var value))
             return value;

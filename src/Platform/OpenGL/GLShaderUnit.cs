@@ -40,7 +40,7 @@ public class GLShaderUnit
         monoGameShader = mgShader;
         attributes = GetVertexAttributes(monoGameShader);
         // Taken from the library's own key, so two units over the same shader hash alike.
-        hashCode = Properties.Read<Int32>(monoGameShader, HashKeyProperty);
+        hashCode = Properties.Read<int>(monoGameShader, HashKeyProperty);
         // Keyed by effect parameter index; duplicate indices would make ToDictionary throw.
         Samplers = GetSamplers(monoGameShader).ToDictionary(s => s.Parameter, s => s);
         // Positions into the owning GLShader.Buffers.
@@ -51,19 +51,19 @@ public class GLShaderUnit
     /// <summary>
     /// Fetched from the library on first access and then cached; -1 marks not yet fetched.
     /// </summary>
-    public Int32 Handle => shaderHandle != -1
+    public int Handle => shaderHandle != -1
         ? shaderHandle
         : (shaderHandle = GetShaderHandle.Invoke<int>(monoGameShader, []));
 
     #region Pain
     
-    public override Int32 GetHashCode() => hashCode;
+    public override int GetHashCode() => hashCode;
 
     /// <summary>
     /// Locations are stored in the unit itself, so they reflect the last program this unit was
     /// linked into.
     /// </summary>
-    internal void UpdateAttributeLocations(Int32 program)
+    internal void UpdateAttributeLocations(int program)
     {
         for(int i = 0; i < attributes.Length; i++)
             attributes[i].Location = LyGLApi.Delegates.GetAttribLocation(program, attributes[i].Name);
@@ -89,7 +89,7 @@ public class GLShaderUnit
     /// Elements without a matching attribute are left out, and EnabledAttributes is only sized
     /// here; this relies on UpdateAttributeLocations having run.
     /// </summary>
-    internal VertexAttributeElements CreateAttributeElements(VertexDeclaration declaration, Int32 maxVertexBuffers)
+    internal VertexAttributeElements CreateAttributeElements(VertexDeclaration declaration, int maxVertexBuffers)
     {
         var et = new VertexAttributeElements(maxVertexBuffers);
         foreach (var element in declaration.GetVertexElements())
@@ -113,7 +113,7 @@ public class GLShaderUnit
     /// The first attribute matching both usage and usage index wins, and -1 means none matched;
     /// TextureCoordinate with index 1 matches only an attribute with that usage and Index 1.
     /// </summary>
-    private int GetAttribLocation(VertexElementUsage usage, Int32 index)
+    private int GetAttribLocation(VertexElementUsage usage, int index)
     {
         for (var i = 0; i < attributes.Length; ++i)
         {
@@ -131,7 +131,7 @@ public class GLShaderUnit
     /// <summary>
     /// Bitwise OR of both hashes, so swapping the two units gives the same value.
     /// </summary>
-    public static Int32 Hash(GLShaderUnit vertexShader, GLShaderUnit pixelShader) => vertexShader.GetHashCode() | pixelShader.GetHashCode();
+    public static int Hash(GLShaderUnit vertexShader, GLShaderUnit pixelShader) => vertexShader.GetHashCode() | pixelShader.GetHashCode();
 
     private static VertexAttribute[] GetVertexAttributes(object shader)
     {
@@ -158,7 +158,7 @@ public class GLShaderUnit
         public int Location;
     }
     
-    internal class VertexAttributeElements(Int32 maxVertexAttributes)
+    internal class VertexAttributeElements(int maxVertexAttributes)
     {
         internal bool[] EnabledAttributes = new bool[maxVertexAttributes];
         internal List<Element> Elements = [];
