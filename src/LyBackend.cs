@@ -21,7 +21,6 @@ public static class LyBackend
         public static readonly System.Reflection.Assembly MonoGame = typeof(MonoGame.Framework.Utilities.MonoGamePlatform).Assembly;
     }
     
-    // LyBackend
     private static readonly Logger Logger = LoggerFactory.GetLogger();
 
     public static Compatibilities Compatibilities { get; private set; } = null!;

@@ -26,7 +26,7 @@ public abstract class GLResource : IDisposable
 
 #endregion
 
-#region Overrite members
+#region Override members
 
     public static bool operator ==(GLResource left,  GLResource right)
     {
