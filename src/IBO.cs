@@ -42,26 +42,26 @@ public class IBO : GLBuffer
     {
         Bind();
 
-        int th = Marshal.SizeOf<T>();
+        int typeSize = Marshal.SizeOf<T>();
         
         nint ptr = LyGLApi.Delegates.MapBuffer(BufferType, BufferAccess.ReadOnly);
 
-        ptr = new nint(ptr.ToInt64() + offset * th);
+        ptr = new nint(ptr.ToInt64() + offset * typeSize);
         
-        int c = count ?? Count;
-        T[] data = new T[c];
+        int elementCount = count ?? Count;
+        T[] data = new T[elementCount];
 
         if (typeof(T) == typeof(byte))
         {
-            byte[] b = data as byte[];
-            Marshal.Copy(ptr, b!, 0, c * th);
+            byte[] bytes = data as byte[];
+            Marshal.Copy(ptr, bytes!, 0, elementCount * typeSize);
         }
         else
         {
-            byte[] byteData = new byte[c * th];
+            byte[] byteData = new byte[elementCount * typeSize];
             Marshal.Copy(ptr, byteData, 0, byteData.Length);
 
-            Buffer.BlockCopy(byteData, 0, data, 0, c * th);
+            Buffer.BlockCopy(byteData, 0, data, 0, elementCount * typeSize);
         }
         
         LyGLApi.Delegates.UnmapBuffer(BufferType);

@@ -55,15 +55,15 @@ public class MainThreadHook : IMainThreadHook
     {
         if(IsMainThread && !nextUpdateLoop)
         {
-            T hold = producer();
-            callback?.Invoke(hold);
+            T result = producer();
+            callback?.Invoke(result);
         }
         else
         {
             mainThreadTasks.Enqueue(() =>
             {
-                T hold = producer();
-                callback?.Invoke(hold);
+                T result = producer();
+                callback?.Invoke(result);
             });
         }
     }

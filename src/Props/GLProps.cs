@@ -54,8 +54,8 @@ public class GLProps
     /// </summary>
     public GLProps Reset<T> ()  where T: GLProp
     {
-        dynamic c = GLProp.DefaultOf<T>();
-        Set(c);
+        dynamic defaultProp = GLProp.DefaultOf<T>();
+        Set(defaultProp);
         return this;
     }
 
@@ -82,13 +82,13 @@ public class GLProps
     {
         // dynamic picks the Set overload for each element. Elements are copied in array order, so
         // a later prop of the same type overwrites an earlier one.
-        foreach (dynamic i in props) Set(i);
+        foreach (dynamic prop in props) Set(prop);
         return this;
     }
 
     public GLProps SetAll(IEnumerable<GLProp> props)
     {
-        foreach (dynamic i in props) Set(i);
+        foreach (dynamic prop in props) Set(prop);
         return this;
     }
     

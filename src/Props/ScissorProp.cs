@@ -89,12 +89,12 @@ public class ScissorProp: GLProp
 
         if ((force || (isDirty & RectangleDirty) > 0) && scissorRect.HasValue)
         {
-            var scissorRectRef = scissorRect.Value;
+            var rectangle = scissorRect.Value;
             var backBufferHeight = LyBackend.GraphicsDevice.PresentationParameters.BackBufferHeight;
             // Flips Y to a bottom-left origin. For example, with a back buffer 720 high, a
             // rectangle at Y=100 with Height=200 becomes 720 - (100 + 200) = 420.
-            scissorRectRef.Y = backBufferHeight - (scissorRectRef.Y + scissorRectRef.Height);
-            LyGLApi.Delegates.Scissor(scissorRectRef.X, scissorRectRef.Y, scissorRectRef.Width, scissorRectRef.Height);
+            rectangle.Y = backBufferHeight - (rectangle.Y + rectangle.Height);
+            LyGLApi.Delegates.Scissor(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
         }
 
         if (force || (isDirty & EnabledDirty) > 0)

@@ -6,36 +6,36 @@ namespace Solteto.Backend.Reflections;
 
 public class StaticMethod(MethodInfo method) : MethodInfo
 {
-    private MethodInfo bg = method;
+    private MethodInfo baseMethod = method;
     public object Invoke(params object[] args)
     {
-        return bg.Invoke(null, args);
+        return baseMethod.Invoke(null, args);
     }
-    public override object[] GetCustomAttributes(bool inherit) => bg.GetCustomAttributes(inherit);
+    public override object[] GetCustomAttributes(bool inherit) => baseMethod.GetCustomAttributes(inherit);
     public override object[] GetCustomAttributes(Type attributeType, bool inherit)
-        => bg.GetCustomAttributes(attributeType, inherit);
-    public override bool IsDefined(Type attributeType, bool inherit) => bg.IsDefined(attributeType, inherit);
+        => baseMethod.GetCustomAttributes(attributeType, inherit);
+    public override bool IsDefined(Type attributeType, bool inherit) => baseMethod.IsDefined(attributeType, inherit);
 
-    public override Type DeclaringType => bg.DeclaringType;
+    public override Type DeclaringType => baseMethod.DeclaringType;
 
-    public override string Name => bg.Name;
+    public override string Name => baseMethod.Name;
 
-    public override Type ReflectedType => bg.ReflectedType;
+    public override Type ReflectedType => baseMethod.ReflectedType;
 
-    public override MethodImplAttributes GetMethodImplementationFlags() => bg.GetMethodImplementationFlags();
+    public override MethodImplAttributes GetMethodImplementationFlags() => baseMethod.GetMethodImplementationFlags();
 
-    public override ParameterInfo[] GetParameters() => bg.GetParameters();
+    public override ParameterInfo[] GetParameters() => baseMethod.GetParameters();
 
     public override object Invoke(
         object obj, BindingFlags invokeAttr, Binder binder,
-        object[] parameters, CultureInfo culture) => bg.Invoke(obj, invokeAttr, binder, parameters, culture);
+        object[] parameters, CultureInfo culture) => baseMethod.Invoke(obj, invokeAttr, binder, parameters, culture);
 
-    public override MethodAttributes Attributes => bg.Attributes;
+    public override MethodAttributes Attributes => baseMethod.Attributes;
 
-    public override RuntimeMethodHandle MethodHandle => bg.MethodHandle;
-    public override MethodInfo GetBaseDefinition() => bg.GetBaseDefinition();
+    public override RuntimeMethodHandle MethodHandle => baseMethod.MethodHandle;
+    public override MethodInfo GetBaseDefinition() => baseMethod.GetBaseDefinition();
 
-    public override ICustomAttributeProvider ReturnTypeCustomAttributes => bg.ReturnTypeCustomAttributes;
-    public override Type ReturnType => bg.ReturnType;
+    public override ICustomAttributeProvider ReturnTypeCustomAttributes => baseMethod.ReturnTypeCustomAttributes;
+    public override Type ReturnType => baseMethod.ReturnType;
 
 }

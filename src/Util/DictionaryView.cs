@@ -5,15 +5,15 @@ namespace Solteto.Backend.Util;
 
 public class DictionaryView<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
 {
-    private readonly Dictionary<TKey, TValue>[] bd;
+    private readonly Dictionary<TKey, TValue>[] dictionaries;
 
     public DictionaryView(params Dictionary<TKey, TValue>[] dictionaries)
     {
-        bd = dictionaries;
+        this.dictionaries = dictionaries;
     }
 
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
-        => bd.SelectMany(d => d).GetEnumerator();
+        => dictionaries.SelectMany(d => d).GetEnumerator();
     
 
     IEnumerator IEnumerable.GetEnumerator()
@@ -23,12 +23,12 @@ public class DictionaryView<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
         => Keys.Distinct().Count();
 
     public bool ContainsKey(TKey key)
-        => bd.Any(d => d.ContainsKey(key));
+        => dictionaries.Any(d => d.ContainsKey(key));
 
     public bool TryGetValue(TKey key, [MaybeNullWhen(false)] out TValue value)
     {
         value = default;
-        foreach (Dictionary<TKey, TValue> dictionary in bd)
+        foreach (Dictionary<TKey, TValue> dictionary in dictionaries)
         {
             if (dictionary.TryGetValue(key, out value))
                 return true;
@@ -42,10 +42,10 @@ public class DictionaryView<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
     }
 
     public IEnumerable<TKey> Keys
-        => bd.SelectMany(d => d.Keys);
+        => dictionaries.SelectMany(d => d.Keys);
 
 
     public IEnumerable<TValue> Values
-        => bd.SelectMany(d => d.Values);
+        => dictionaries.SelectMany(d => d.Values);
 
 }

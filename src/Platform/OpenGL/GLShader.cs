@@ -26,7 +26,7 @@ public abstract class GLShader : Effect
     private static readonly FieldInfo PixelShaderField = Fields.Find(typeof(EffectPass), "_pixelShader");
     private static readonly FieldInfo BlendStateField = Fields.Find(typeof(EffectPass), "_blendState");
     private static readonly FieldInfo DepthStencilStateField = Fields.Find(typeof(EffectPass), "_depthStencilState");
-    private static readonly FieldInfo RasterizeStateField = Fields.Find(typeof(EffectPass), "_rasterizerState");
+    private static readonly FieldInfo RasterizerStateField = Fields.Find(typeof(EffectPass), "_rasterizerState");
     private static readonly PropertyInfo ConstantBuffersProp = Properties.Find<Effect>("ConstantBuffers");
 
     /// <summary>
@@ -126,7 +126,7 @@ public abstract class GLShader : Effect
             var pixelShader = new GLShaderUnit(PixelShaderField.GetValue(pass));
             var blendState = Fields.Read<BlendState>(pass, BlendStateField);
             var depthStencilState = Fields.Read<DepthStencilState>(pass, DepthStencilStateField);
-            var rasterizerState = Fields.Read<RasterizerState>(pass, RasterizeStateField);
+            var rasterizerState = Fields.Read<RasterizerState>(pass, RasterizerStateField);
             
             return new GLShaderApplication(this, vertexShader, pixelShader, blendState, depthStencilState, rasterizerState);
         }).ToArray();
@@ -344,11 +344,11 @@ public abstract class GLShader : Effect
         {
             get
             {
-                var sem = string.Empty;
+                var semantic = string.Empty;
                 if (!string.IsNullOrEmpty(MonoGameParam.Semantic))
-                    sem = " <" + MonoGameParam.Semantic + ">";
+                    semantic = " <" + MonoGameParam.Semantic + ">";
 
-                return $"[{MonoGameParam.ParameterClass} {MonoGameParam.ParameterType}]{sem} {MonoGameParam.Name} : {GetDataValueString()}";
+                return $"[{MonoGameParam.ParameterClass} {MonoGameParam.ParameterType}]{semantic} {MonoGameParam.Name} : {GetDataValueString()}";
             }
         }
 

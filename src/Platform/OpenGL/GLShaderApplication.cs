@@ -57,8 +57,8 @@ internal class GLShaderApplication
 
         // Rebuilds the caller's buffer list when the program changed, when no count is recorded
         // yet, or when the caller asks; otherwise the slots from the previous Apply are reused.
-        var recalReq = newProgram || usedConstantBuffers == 0;
-        if(recalReq || shaderDirty)
+        var recalculationRequired = newProgram || usedConstantBuffers == 0;
+        if(recalculationRequired || shaderDirty)
         {
             // Cleared first so that slots past this pass's count keep no entries from an earlier
             // pass.

@@ -55,7 +55,7 @@ public class GLShaderUnit
         ? shaderHandle
         : (shaderHandle = GetShaderHandle.Invoke<int>(monoGameShader, []));
 
-    #region Pain
+    #region Program binding
     
     public override int GetHashCode() => hashCode;
 
@@ -91,12 +91,12 @@ public class GLShaderUnit
     /// </summary>
     internal VertexAttributeElements CreateAttributeElements(VertexDeclaration declaration, int maxVertexBuffers)
     {
-        var et = new VertexAttributeElements(maxVertexBuffers);
+        var attributeElements = new VertexAttributeElements(maxVertexBuffers);
         foreach (var element in declaration.GetVertexElements())
         {
             var attribLocation = GetAttribLocation(element.VertexElementUsage, element.UsageIndex);
             if (attribLocation >= 0)
-                et.Elements.Add(new VertexAttributeElements.Element
+                attributeElements.Elements.Add(new VertexAttributeElements.Element
                 {
                     Offset = element.Offset,
                     AttributeLocation = attribLocation,
@@ -106,7 +106,7 @@ public class GLShaderUnit
                 });
         }
 
-        return et;
+        return attributeElements;
     }
     
     /// <summary>
