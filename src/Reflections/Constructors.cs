@@ -31,26 +31,26 @@ public static class Constructors
     public static object? ConstructImplementation(Type type, object[]? args = null, InheritFlags flags = InheritFlags.None)
         => Construct(Classes.FindAllInheriting(type.Mixin(), InheritFlags.ExcludeAbstract | flags).First(), args);
     
-    public static ConstructorInfo? Find(Type type, int paramCount = 0, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo? Find(Type type, int paramCount = 0, BindingFlags flags = DefaultFlags)
         => type.Mixin().GetConstructors(flags).FirstOrDefault(c => c.GetParameters().Length == paramCount);
     
-    public static ConstructorInfo? Find<T>(int paramCount = 0, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo? Find<T>(int paramCount = 0, BindingFlags flags = DefaultFlags)
         => Find(typeof(T), paramCount, flags);
 
-    public static ConstructorInfo? FindFuzzy(Type type, int targetParamCount = 0, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo? FindFuzzy(Type type, int targetParamCount = 0, BindingFlags flags = DefaultFlags)
     {
         ConstructorInfo[] constructors = FindAll(type, flags);
         return constructors.FirstOrDefault(c => c.GetParameters().Length == targetParamCount) ?? constructors.FirstOrDefault(c => c.GetParameters().Length > targetParamCount) ?? constructors.FirstOrDefault();
     }
     
-    public static ConstructorInfo? FindFuzzy<T>(int targetParamCount = 0, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo? FindFuzzy<T>(int targetParamCount = 0, BindingFlags flags = DefaultFlags)
         => FindFuzzy(typeof(T), targetParamCount, flags);
     
 
-    public static ConstructorInfo[] FindAll(Type type, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo[] FindAll(Type type, BindingFlags flags = DefaultFlags)
         => type.Mixin().GetConstructors(flags);
     
-    public static ConstructorInfo[] FindAll<T>(BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+    public static ConstructorInfo[] FindAll<T>(BindingFlags flags = DefaultFlags)
         => FindAll(typeof(T), flags);
     
     private class BasicBinder : Binder

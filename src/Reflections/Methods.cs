@@ -23,12 +23,12 @@ public static class Methods
     public static Method Find(Type type, string name)
     {
         // Of overloads, the one with the fewest parameters.
-        return new Method(type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
+        return new Method(type.GetMethods(DefaultFlags)
             .Where(m => m.Name == name).MinBy(m => m.GetParameters().Length) ?? throw new MissingMethodException(type.FullName, name));
     }
 
     public static IEnumerable<Method> FindAll(Type type, string name = null,
-        BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+        BindingFlags flags = DefaultAllFlags)
     {
         return type.GetMethods(flags).Where(n => name == null || n.Name == name).Select(n => new Method(n));
     }

@@ -59,8 +59,7 @@ public static class Properties
 
     public static PropertyInfo Find(Type type, string propertyName)
     {
-        return type.GetProperty(propertyName,
-            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+        return type.GetProperty(propertyName, DefaultFlags);
     }
 
     public static PropertyInfo Find<T>(string propertyName)
