@@ -2,7 +2,7 @@ using System.Reflection;
 
 namespace Solteto.Backend.Reflections;
 
-public partial class FieldMemberInfo : DataMemberInfo
+public class FieldMemberInfo : DataMemberInfo
 {
     public FieldMemberInfo(FieldInfo fieldInfo) : base(fieldInfo, fieldInfo.FieldType)
         => FieldInfo = fieldInfo;

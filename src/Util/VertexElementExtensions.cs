@@ -53,8 +53,7 @@ public static class VertexElementExtensions
             return true;
         }
 
-        VertexElementFormat vertexElementFormat = element.VertexElementFormat;
-        if (vertexElementFormat is VertexElementFormat.NormalizedShort2 or VertexElementFormat.NormalizedShort4)
+        if (element.VertexElementFormat is VertexElementFormat.NormalizedShort2 or VertexElementFormat.NormalizedShort4)
         {
             return true;
         }

@@ -98,7 +98,7 @@ public static class LyGLApi
         switch (resource)
         {
             case GLShaderProgram program:
-                LyGLApi.DeleteShaderProgram(program);
+                DeleteShaderProgram(program);
                 return;
             
             case GLBuffer buffer:
@@ -184,33 +184,33 @@ public static class LyGLApi
 
     internal static void ActiveShaderProgram(GLShaderProgram shaderProgram)
     {
-        LyGLApi.Delegates.UseProgram.Invoke(shaderProgram.ID);
+        Delegates.UseProgram.Invoke(shaderProgram.ID);
     }
 
     internal static bool CreateShaderProgram(GLShaderUnit vertexShader, GLShaderUnit pixelShader, out int id)
     {
-        id = LyGLApi.Delegates.CreateProgram();
+        id = Delegates.CreateProgram();
         
-        LyGLApi.Delegates.AttachShader(id, vertexShader.Handle);
-        LyGLApi.Delegates.AttachShader(id, pixelShader.Handle);
+        Delegates.AttachShader(id, vertexShader.Handle);
+        Delegates.AttachShader(id, pixelShader.Handle);
             
-        LyGLApi.Delegates.LinkProgram(id);
+        Delegates.LinkProgram(id);
             
-        LyGLApi.Delegates.GetProgram(id, GetProgramParameterName.LinkStatus, out var status);
+        Delegates.GetProgram(id, GetProgramParameterName.LinkStatus, out var status);
             
         if (status != 0)
         {
             return true;
         }
             
-        LyGLApi.Delegates.DetachShader(id, vertexShader.Handle);
-        LyGLApi.Delegates.DetachShader(id, pixelShader.Handle);
+        Delegates.DetachShader(id, vertexShader.Handle);
+        Delegates.DetachShader(id, pixelShader.Handle);
         return false;
     }
 
     internal static void DeleteShaderProgram(GLShaderProgram program)
     {
-        LyGLApi.Delegates.DeleteProgram(program.ID);
+        Delegates.DeleteProgram(program.ID);
     }
 
     internal static void Enable(EnableCap cap)
