@@ -37,7 +37,7 @@ internal class GLShaderProgram : GLResource
         pixelShader.UpdateSamplerTextureUnits(this);
     }
     
-    public void Activate() => LyGLApi.ActiveShaderProgram(this);
+    public void Activate() => LyGLApi.UseShaderProgram(this);
     
     public int GetUniformLocation(string name)
     {

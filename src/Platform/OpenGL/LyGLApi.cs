@@ -182,7 +182,7 @@ public static class LyGLApi
         Frame.Props.Apply(false);
     }
 
-    internal static void ActiveShaderProgram(GLShaderProgram shaderProgram)
+    internal static void UseShaderProgram(GLShaderProgram shaderProgram)
     {
         Delegates.UseProgram.Invoke(shaderProgram.ID);
     }
